@@ -1,0 +1,20 @@
+using System;
+using System.Windows.Data;
+using System.IO;
+
+namespace YTDLUI
+{
+    public class ConverterPath2File : IValueConverter
+    {
+        public Object Convert(Object value, Type targetType, Object parameter, System.Globalization.CultureInfo culture)
+        {
+            // A non-string value becomes null here and yields null; "C:\a\b.mp3" gives "b.mp3".
+            return Path.GetFileName(value as string);
+        }
+
+        public Object ConvertBack(Object value, Type targetType, Object parameter, System.Globalization.CultureInfo culture)
+        {
+            return value;
+        }
+    }
+}
