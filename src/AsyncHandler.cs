@@ -203,9 +203,8 @@ namespace YTDLUI
                 changeVisibility = false;
             }
 
-            // Integer division happens before the double conversion, giving whole percents: 1023
-            // of 2048 bytes is 102300/2048 = 49.
-            double progress = (e.BytesReceived * 100) / e.TotalBytesToReceive;
+            // WebClient's own whole percents: 0 while the length is unknown, 100 for an empty file.
+            double progress = e.ProgressPercentage;
             progressBar.Value = progress;
             textInfo.Text = string.Format("{0} %", progress);
         }

@@ -21,14 +21,12 @@ namespace YTDLUI
         {
             FolderBrowserDialog dlg = new FolderBrowserDialog();
             dlg.Description = "Select a default destination folder for your downloads:";
-            // A picked folder is written to the options at once, and Cancel does not undo that.
             dlg.SelectedPath = application.optionsData.SaveFolder;
             dlg.ShowNewFolderButton = true;
 
             if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
-                application.optionsData.SaveFolder = dlg.SelectedPath;
-                this.Folder.Text = application.optionsData.SaveFolder;
+                this.Folder.Text = dlg.SelectedPath;
             }
         }
 
