@@ -75,8 +75,7 @@ namespace YTDLUI
             if (start != 0)
                 throw new ApplicationException(string.Format("No protocol name '{0}' was specified in the command-line parameter '{1}'.", Loader.protocolName, args[1]));
 
-            string url = args[1].Remove(0, Loader.protocolName.Length);
-            return url;
+            return args[1].Remove(0, Loader.protocolName.Length);
         }
 
         void UpdateListView(string videoId)
