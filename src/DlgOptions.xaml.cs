@@ -21,7 +21,7 @@ namespace YTDLUI
         {
             FolderBrowserDialog dlg = new FolderBrowserDialog();
             dlg.Description = "Select a default destination folder for your downloads:";
-            dlg.SelectedPath = application.optionsData.SaveFolder;
+            dlg.SelectedPath = this.Folder.Text;
             dlg.ShowNewFolderButton = true;
 
             if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
